@@ -197,16 +197,18 @@ namespace StickyStudio.Tests
             Editor.Select(0, 5);
             Pick("Font family", "Courier New");
             Pick("Font size", "24");
-            Assert.Equal(new object[] { "Courier New", 24F }, new object[] { FontAt(0, 5).Name, FontAt(0, 5).SizeInPoints });
-            Assert.Equal(new object[] { "Segoe UI", 16F }, new object[] { FontAt(6, 4).Name, FontAt(6, 4).SizeInPoints });
-            Assert.Equal(new object[] { "Segoe UI", 16F }, new object[] { book.Notes[0].FontName, book.Notes[0].FontSize });
+            Assert.Equal("Courier New 24", FaceAndSize(FontAt(0, 5)));
+            Assert.Equal("Segoe UI 16", FaceAndSize(FontAt(6, 4)));
+            Assert.Equal("Segoe UI 16", book.Notes[0].FontName + " " + book.Notes[0].FontSize);
             Editor.Select(0, 0);
             Pick("Font family", "Consolas");
             Pick("Font size", "32");
-            Assert.Equal(new object[] { "Consolas", 32F }, new object[] { FontAt(0, 5).Name, FontAt(0, 5).SizeInPoints });
-            Assert.Equal(new object[] { "Consolas", 32F }, new object[] { FontAt(6, 4).Name, FontAt(6, 4).SizeInPoints });
-            Assert.Equal(new object[] { "Consolas", 32F }, new object[] { book.Notes[0].FontName, book.Notes[0].FontSize });
+            Assert.Equal("Consolas 32", FaceAndSize(FontAt(0, 5)));
+            Assert.Equal("Consolas 32", FaceAndSize(FontAt(6, 4)));
+            Assert.Equal("Consolas 32", book.Notes[0].FontName + " " + book.Notes[0].FontSize);
         }
+
+        private static string FaceAndSize(Font font) { return font.Name + " " + font.SizeInPoints; }
 
         [Fact]
         public void StyleButtonsSetAndClearTheSelectionsStyle()
