@@ -18,7 +18,7 @@ namespace StickyStudio {
         private readonly Panel header = new Panel(), tools = new Panel(), footer = new Panel(), paper = new Panel();
         private readonly System.Collections.Generic.List<Button> formatting = new System.Collections.Generic.List<Button>();
         private readonly Timer timer = new Timer();
-        private bool loading, dirty, formattingText;
+        private bool loading, dirty, formattingText, unreadable;
         private Palette palette;
         [System.Runtime.InteropServices.DllImport("user32.dll")] private static extern bool ReleaseCapture();
         [System.Runtime.InteropServices.DllImport("user32.dll")] private static extern IntPtr SendMessage(IntPtr hwnd, int msg, IntPtr wp, IntPtr lp);
@@ -105,9 +105,10 @@ namespace StickyStudio {
         private void Navigate(int delta) { CaptureNote(); book.Index=(book.Index+delta+book.Notes.Count)%book.Notes.Count; ShowNote(); Save(); }
         /// <summary>
         /// Copies the editor state and window bounds into the notebook. It must run before any save
-        /// or note switch, or recent edits are dropped.
+        /// or note switch, or recent edits are dropped. A note that could not be opened keeps its
+        /// stored RTF, so the message shown in its place is never saved over it.
         /// </summary>
-        private void CaptureNote() { Current.Name=noteName.Text; Current.Rtf=editor.Rtf; book.X=Left; book.Y=Top; book.Width=Width; book.Height=Height; }
+        private void CaptureNote() { Current.Name=noteName.Text; if(!unreadable)Current.Rtf=editor.Rtf; book.X=Left; book.Y=Top; book.Width=Width; book.Height=Height; }
         /// <summary>
         /// Returns false on failure so callers such as FormClosing can react. The error text goes
         /// to stderr only while the window is hidden, as in headless test runs.
@@ -119,7 +120,7 @@ namespace StickyStudio {
         /// run under loading so their change events do not mark the note dirty or write back into
         /// it. If the RTF cannot be parsed, a message replaces the text instead of throwing.
         /// </summary>
-        private void ShowNote() { loading=true; try { noteName.Text=Current.Name??""; Text=(string.IsNullOrWhiteSpace(noteName.Text)?"Untitled note":noteName.Text)+" — TuinNoteStudio"; editor.Clear(); editor.Font=MakeFont(Current.FontName,Current.FontSize,FontStyle.Regular); editor.SelectionFont=editor.Font; editor.Format(Current.FontName,Current.FontSize,null,true); if(!string.IsNullOrEmpty(Current.Rtf)){try{editor.Rtf=Current.Rtf;}catch{editor.Text="This note could not be opened. A backup may be available in the data folder.";}} fonts.SelectedItem=editor.Font.Name; if(fonts.SelectedIndex<0)fonts.SelectedItem="Segoe UI"; sizes.SelectedItem=Current.FontSize.ToString(); styles.SelectedItem=Current.Theme; counter.Text=(book.Index+1).ToString("00")+" / "+book.Notes.Count.ToString("00"); Theme(); prev.Enabled=next.Enabled=book.Notes.Count>1; } finally{loading=false;} SyncFontControls(); }
+        private void ShowNote() { loading=true; unreadable=false; try { noteName.Text=Current.Name??""; Text=(string.IsNullOrWhiteSpace(noteName.Text)?"Untitled note":noteName.Text)+" — TuinNoteStudio"; editor.Clear(); editor.Font=MakeFont(Current.FontName,Current.FontSize,FontStyle.Regular); editor.SelectionFont=editor.Font; editor.Format(Current.FontName,Current.FontSize,null,true); if(!string.IsNullOrEmpty(Current.Rtf)){try{editor.Rtf=Current.Rtf;}catch{unreadable=true;editor.Text="This note could not be opened. A backup may be available in the data folder.";}} fonts.SelectedItem=editor.Font.Name; if(fonts.SelectedIndex<0)fonts.SelectedItem="Segoe UI"; sizes.SelectedItem=Current.FontSize.ToString(); styles.SelectedItem=Current.Theme; counter.Text=(book.Index+1).ToString("00")+" / "+book.Notes.Count.ToString("00"); Theme(); prev.Enabled=next.Enabled=book.Notes.Count>1; } finally{loading=false;} SyncFontControls(); }
         /// <summary>
         /// Sizes are clamped to 8–72 points. If the named font cannot be created, Segoe UI at 16
         /// points is used instead.

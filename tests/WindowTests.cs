@@ -140,7 +140,8 @@ namespace StickyStudio.Tests
         [Fact]
         public void SteppingKeepsEachNoteAndWrapsAround()
         {
-            var book = new Notebook { Notes = { new Note { Name = "a" }, new Note { Name = "b" }, new Note { Name = "c" } } };
+            const string damaged = @"{\rtf1\ansi caf\'zz}";
+            var book = new Notebook { Notes = { new Note { Name = "a" }, new Note { Name = "b", Rtf = damaged }, new Note { Name = "c" } } };
             Open(book);
             NameBox.Text = "a edited";
             Editor.SelectedText = "kept";
@@ -149,6 +150,7 @@ namespace StickyStudio.Tests
             Assert.Equal("a edited", book.Notes[0].Name);
             Button("←").PerformClick();
             Assert.Contains("kept", Editor.Text);
+            Assert.Equal(damaged, book.Notes[1].Rtf);
             Button("←").PerformClick();
             Assert.Equal("c", NameBox.Text);
             Assert.Equal("03 / 03", Counter);
