@@ -153,7 +153,7 @@ namespace StickyStudio {
         /// within 14 pixels of the bottom-right corner is turned into a bottom-right resize grip
         /// (17), since a borderless form has no frame to drag.
         /// </summary>
-        protected override void WndProc(ref Message m) { base.WndProc(ref m); if(m.Msg==0x84 && (int)m.Result==1){ Point c=PointToClient(new Point((int)m.LParam)); if(c.X>=ClientSize.Width-14&&c.Y>=ClientSize.Height-14)m.Result=(IntPtr)17; } }
+        protected override void WndProc(ref Message m) { base.WndProc(ref m); if(m.Msg==0x84 && (int)m.Result==1){ Point c=PointToClient(new Point((int)(long)m.LParam)); if(c.X>=ClientSize.Width-14&&c.Y>=ClientSize.Height-14)m.Result=(IntPtr)17; } }
         /// <summary>
         /// Checks that typing in an empty note keeps the chosen font, that selection-only
         /// formatting leaves nearby text alone, and that fonts survive a reopen. It throws on the
