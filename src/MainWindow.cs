@@ -92,7 +92,7 @@ namespace StickyStudio {
             Resize+=delegate{LayoutChrome();}; FormClosing+=delegate(object sender,FormClosingEventArgs e){CaptureNote();if(!Save()) e.Cancel=true;};
             // Edits are saved in batches: the dirty flag is checked every 600 ms, so a burst of
             // typing leads to one save.
-            timer.Interval=600; timer.Tick+=delegate{if(dirty){CaptureNote();Save();}}; timer.Start(); KeyPreview=true; KeyDown+=delegate(object sender,KeyEventArgs e){ if(e.Control&&e.KeyCode==Keys.N){add.PerformClick();e.SuppressKeyPress=true;} if(e.Control&&e.KeyCode==Keys.Right){Navigate(1);e.SuppressKeyPress=true;} if(e.Control&&e.KeyCode==Keys.Left){Navigate(-1);e.SuppressKeyPress=true;} };
+            timer.Interval=600; timer.Tick+=delegate{if(dirty){CaptureNote();Save();}}; timer.Start(); Disposed+=delegate{timer.Dispose();}; KeyPreview=true; KeyDown+=delegate(object sender,KeyEventArgs e){ if(e.Control&&e.KeyCode==Keys.N){add.PerformClick();e.SuppressKeyPress=true;} if(e.Control&&e.KeyCode==Keys.Right){Navigate(1);e.SuppressKeyPress=true;} if(e.Control&&e.KeyCode==Keys.Left){Navigate(-1);e.SuppressKeyPress=true;} };
             LayoutChrome(); ShowNote();
         }
 
