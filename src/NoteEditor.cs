@@ -33,6 +33,9 @@ namespace StickyStudio
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
         private static extern IntPtr SendMessage(IntPtr handle, int msg, IntPtr flags, ref CharFormat format);
 
+        [DllImport("user32.dll", CharSet = CharSet.Ansi)]
+        private static extern IntPtr SendMessage(IntPtr handle, int msg, int[] settings, string text);
+
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
         private static extern IntPtr LoadLibrary(string name);
 
@@ -81,9 +84,10 @@ namespace StickyStudio
                         return m.Value.EndsWith(" " + face + ";}")
                             ? Regex.Replace(m.Value, @"\\fcharset\d+", "") : m.Value;
                     });
-                // Reassigning Rtf resets the selection, so the saved start and length are restored
-                // afterwards.
-                Rtf = clean;
+                // EM_SETTEXTEX (0x461) with SETTEXTEX { ST_KEEPUNDO, CP_ACP } replaces the text and
+                // keeps the undo stack. It resets the selection, so the saved start and length are
+                // restored afterwards.
+                SendMessage(Handle, 0x461, new[] { 1, 0 }, clean);
                 Select(start, length);
             }
         }

@@ -30,6 +30,8 @@ namespace StickyStudio.Stubs
             if (message == 0xA1 && wparam == (IntPtr)2) MoveWithMouse(Control.FromHandle(window));
             // EM_SETCHARFORMAT: wparam 0 is SCF_DEFAULT, 1 is SCF_SELECTION.
             else if (message == 0x444) SetCharFormat((RichTextBox)Control.FromHandle(window), wparam == (IntPtr)1, lparam);
+            // EM_SETTEXTEX: lparam is RTF that replaces the whole text; Mono's Rtf setter keeps the undo list.
+            else if (message == 0x461) ((RichTextBox)Control.FromHandle(window)).Rtf = Marshal.PtrToStringAnsi(lparam);
             else return IntPtr.Zero;
             return (IntPtr)1;
         }
