@@ -11,10 +11,10 @@ namespace StickyStudio
             Icon = Artwork.AppIcon(); FormBorderStyle = FormBorderStyle.None; StartPosition = FormStartPosition.CenterParent; ShowInTaskbar = false;
             // The 1-pixel padding over an accent back colour leaves a thin accent border around
             // the borderless dialog.
-            ClientSize = new System.Drawing.Size(350, 192); BackColor = p.Accent; Padding = new Padding(1); Font = new System.Drawing.Font("Segoe UI", 10);
+            ClientSize = new Size(350, 192); BackColor = p.Accent; Padding = new Padding(1); Font = new Font("Segoe UI", 10);
             var panel = new Panel { Dock = DockStyle.Fill, BackColor = p.Paper };
             Controls.Add(panel);
-            var title = new Label { Text = "Delete this note?", ForeColor = p.Ink, Font = new System.Drawing.Font("Segoe UI", 15, FontStyle.Bold) };
+            var title = new Label { Text = "Delete this note?", ForeColor = p.Ink, Font = new Font("Segoe UI", 15, FontStyle.Bold) };
             title.SetBounds(22, 22, 305, 30);
             var body = new Label { Text = "This note will be permanently removed.", ForeColor = p.Muted };
             body.SetBounds(22, 62, 305, 38);

@@ -53,13 +53,13 @@ namespace StickyStudio
         /// </summary>
         private static Color C(string s)
         {
-            return System.Drawing.ColorTranslator.FromHtml(s);
+            return ColorTranslator.FromHtml(s);
         }
     }
 
     public class Store
     {
-        public static string PathName = System.IO.Path.Combine(
+        public static string PathName = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
             "StickyStudio", "notes.xml");
 
