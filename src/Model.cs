@@ -40,18 +40,18 @@ namespace StickyStudio
         public Palette(string name, string frame, string paper, string ink, string muted, string accent)
         {
             Name = name;
-            Frame = C(frame);
-            Paper = C(paper);
-            Ink = C(ink);
-            Muted = C(muted);
-            Accent = C(accent);
+            Frame = HtmlColor(frame);
+            Paper = HtmlColor(paper);
+            Ink = HtmlColor(ink);
+            Muted = HtmlColor(muted);
+            Accent = HtmlColor(accent);
         }
 
         /// <summary>
         /// Accepts HTML colour strings such as "#FFF9D9"; a malformed string throws from the
         /// constructor.
         /// </summary>
-        private static Color C(string s)
+        private static Color HtmlColor(string s)
         {
             return ColorTranslator.FromHtml(s);
         }
