@@ -63,7 +63,7 @@ namespace StickyStudio {
             FontStyle[] bits = new[] { FontStyle.Bold, FontStyle.Italic, FontStyle.Underline };
             // bit is copied into a loop-local variable so each button's delegate holds its own
             // style.
-            for (int f = 0; f < 3; f++) { Button b=new Button(); FontStyle bit=bits[f]; Setup(b,marks[f],delegate{ApplyFont(bit);}); b.Font=new Font("Segoe UI",11,bits[f]); b.SetBounds(22+f*39,44,33,30); tools.Controls.Add(b); formatting.Add(b); tip.SetToolTip(b,new[]{"Bold","Italic","Underline"}[f]); }
+            for (int f = 0; f < bits.Length; f++) { Button b=new Button(); FontStyle bit=bits[f]; Setup(b,marks[f],delegate{ApplyFont(bit);}); b.Font=new Font("Segoe UI",11,bits[f]); b.SetBounds(22+f*39,44,33,30); tools.Controls.Add(b); formatting.Add(b); tip.SetToolTip(b,new[]{"Bold","Italic","Underline"}[f]); }
 
             styles.DropDownStyle=ComboBoxStyle.DropDownList; styles.Items.AddRange(new object[] { "Normal","Arcade","Midnight","Paper","Neon" }); styles.SetBounds(155,44,152,30); styles.AccessibleName="Note style"; tools.Controls.Add(styles);
             styles.SelectedIndexChanged+=delegate{if(!loading){Current.Theme=styles.Text;Theme();dirty=true;}};
